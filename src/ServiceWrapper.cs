@@ -5,7 +5,7 @@ namespace KactusDiscovery
     /// <summary>
     /// Crea el canal WCF del contrato T hacia el servidor de aplicaciones en
     /// net.tcp://{valueA}:{valueB}/{nombre del contrato sin la I inicial}.
-    /// El contrato exige sesion, que net.tcp da; sin seguridad, pues no hay credenciales de Windows.
+    /// El contrato exige sesión, que net.tcp da; sin seguridad, pues no hay credenciales de Windows.
     /// </summary>
     public class ServiceWrapper<T>
     {
