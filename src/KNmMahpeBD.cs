@@ -55,21 +55,20 @@ namespace KNmMahpeBD
             }
             catch (CommunicationException)
             {
-                // Only connection loss and timeout lead to a reconnect and one retry. The retry
+                // Only connection loss leads to a reconnect and one retry. The retry
                 // sits outside any try, so a second failure reaches the COM caller as a raw .NET
                 // exception rather than a COMException built here.
                 InicializaServer();
                 object applyUpdates = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 return applyUpdates == null ? DBNull.Value : applyUpdates;
             }
-            catch (TimeoutException)
+            catch (TimeoutException tEx)
             {
-                // Unlike most calls, a timeout here also reconnects and retries once. The server
-                // may already have applied the delta when the timeout happens, so the retry can
-                // send the same delta twice.
+                // Like a lost connection, a timeout here reconnects. The server may already have
+                // applied the delta, so it is not sent again: the timeout is reported as an
+                // inactivity error.
                 InicializaServer();
-                object applyUpdates = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return applyUpdates == null ? DBNull.Value : applyUpdates;
+                throw new COMException(tEx.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -123,8 +122,8 @@ namespace KNmMahpeBD
             }
             catch (TimeoutException)
             {
-                // Both here and in EjecutarSQL, a timeout reconnects and retries once. The other
-                // data-provider calls report a timeout as an inactivity error without retrying.
+                // Only here is the call retried once after a timeout, on a new connection. The
+                // other calls report a timeout as an inactivity error without retrying.
                 InicializaServer();
                 object recs = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref arrayParams, ref OwnerData);
                 Params = "";
@@ -526,13 +525,9 @@ namespace KNmMahpeBD
             }
             catch (TimeoutException tEx)
             {
+                // The server may already have run the statement, so it is not sent again.
                 InicializaServer();
-                object[] dataIN = (object[])pDataIN;
-                object[] dataOUT;
-                int resultado;
-                resultado = com.EjecutarSQL(dataIN, out dataOUT, out pStError);
-                pDataOUT = (object)dataOUT;
-                return resultado;
+                throw new COMException(tEx.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {

@@ -1,6 +1,7 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using AppServer;
@@ -158,6 +159,9 @@ namespace KNmMahpeBD.Tests
             string error;
             int registros;
             Reiniciar();
+            // Mono informa la conexión perdida como tiempo agotado: la sentencia no se reenvía,
+            // pero la siguiente llamada va por la nueva conexión con el login repetido.
+            Assert.Throws<COMException>(() => cliente.EjecutarSQL(new object[] { "DELETE FROM T" }, out datos, out error));
             Assert.Equal(0, cliente.EjecutarSQL(new object[] { "SELECT 1" }, out datos, out error));
             Assert.Equal(new object[] { "SELECT 1" }, (object[])datos);
 
@@ -169,6 +173,23 @@ namespace KNmMahpeBD.Tests
             Reiniciar();
             COMException ex = Assert.Throws<COMException>(() => cliente.Generic(new object[] { "a" }, out datos));
             Assert.EndsWith("El tiempo de inactividad ha sido superado, por favor ingrese nuevamente", ex.Message);
+        }
+
+        [Fact]
+        public void TiempoAgotado_NoReenviaElDelta()
+        {
+            Login();
+            IContextChannel canal = (IContextChannel)typeof(KNmMahpe).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(cliente);
+            canal.OperationTimeout = TimeSpan.FromMilliseconds(500);
+            object proveedores = typeof(ServidorAplicaciones).GetField("proveedores", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            object owner = null;
+            int errores;
+            // El servidor ya recibió el delta y espera a los proveedores cuando vence el plazo.
+            lock (proveedores)
+            {
+                COMException ex = Assert.Throws<COMException>(() => cliente.AS_ApplyUpdates("midasT", new byte[] { 1 }, 0, out errores, ref owner));
+                Assert.EndsWith("El tiempo de inactividad ha sido superado, por favor ingrese nuevamente", ex.Message);
+            }
         }
     }
 }
