@@ -568,12 +568,17 @@ namespace KNmMahpeBD
 
         /// <summary>
         /// The address pair is saved so InicializaServer can rebuild the channel. Each call
-        /// replaces the channel reference without closing the previous one.
+        /// aborts the previous channel once the new one is made, as it may be lost already.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB) {
             g_valueA = valueA;
             g_valueB = valueB;
+            ServiceReference.IKNmMahpeWCF anterior = this.com;
             this.com = new ServiceWrapper<ServiceReference.IKNmMahpeWCF>(valueA, valueB).Channel;
+            if (anterior != null)
+            {
+                ((System.ServiceModel.IClientChannel)anterior).Abort();
+            }
         }
         private void OnChannelFaulted(object sender, EventArgs e) { 
             
