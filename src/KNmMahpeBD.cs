@@ -55,7 +55,7 @@ namespace KNmMahpeBD
             }
             catch (CommunicationException)
             {
-                // Only connection loss leads to a reconnect and one retry. The retry
+                // Only connection loss leads to one retry, after a reconnect. The retry
                 // sits outside any try, so a second failure reaches the COM caller as a raw .NET
                 // exception rather than a COMException built here.
                 InicializaServer();
