@@ -8,6 +8,9 @@ using AppServer;
 using KNmMahpeBD;
 using Xunit;
 
+// Mono lee la configuración de WCF sin bloqueo: dos ServiceHost abiertos a la vez pueden fallar.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace KNmMahpeBD.Tests
 {
     /// <summary>
