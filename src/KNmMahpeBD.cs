@@ -14,7 +14,7 @@ namespace KNmMahpeBD
     [Guid("27C957DF-0D6A-4B67-AA3D-791C196C71EB")]
     public interface IKNmMahpe
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string servidor, string puerto);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();
@@ -36,8 +36,8 @@ namespace KNmMahpeBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_servidor;
+        private string g_puerto;
         #region Metodos IAppServer de Midas
 
         public Object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
@@ -541,7 +541,7 @@ namespace KNmMahpeBD
         /// and the rebuild or the cast in ProgramLogin fails.
         /// </summary>
         private void InicializaServer() {
-            this.Set_Appserver(g_valueA, g_valueB);
+            this.Set_Appserver(g_servidor, g_puerto);
             // A ProgramLogin result of 1 is treated as a failed login and surfaces the server's
             // error text. A lost connection during this login does not throw: ProgramLogin returns
             // 0, so the retry that follows runs on the new channel without a confirmed session.
@@ -570,11 +570,11 @@ namespace KNmMahpeBD
         /// The address pair is saved so InicializaServer can rebuild the channel. Each call
         /// aborts the previous channel once the new one is made, as it may be lost already.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB) {
-            g_valueA = valueA;
-            g_valueB = valueB;
+        public void Set_Appserver(string servidor, string puerto) {
+            g_servidor = servidor;
+            g_puerto = puerto;
             ServiceReference.IKNmMahpeWCF anterior = this.com;
-            this.com = new ServiceWrapper<ServiceReference.IKNmMahpeWCF>(valueA, valueB).Channel;
+            this.com = new ServiceWrapper<ServiceReference.IKNmMahpeWCF>(servidor, puerto).Channel;
             if (anterior != null)
             {
                 ((System.ServiceModel.IClientChannel)anterior).Abort();
