@@ -421,7 +421,7 @@ namespace KNmMahpeBD
                 object[] p_pArrPrograma = (object[])pArrPrograma;
                 object[] arreglo;
                 com.BuscarPathProgramaArreglo(p_pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out arreglo);
-                pDataOUT = (object)arreglo;
+                pDataOUT = arreglo;
 
             }
             catch (System.ServiceModel.FaultException ex)
@@ -504,7 +504,7 @@ namespace KNmMahpeBD
 
                 int resultado;
                 resultado = com.EjecutarSQL(dataIN, out dataOUT, out pStError);
-                pDataOUT = (object)dataOUT;
+                pDataOUT = dataOUT;
                 return resultado;
             }
             catch (System.ServiceModel.FaultException ex)
@@ -520,7 +520,7 @@ namespace KNmMahpeBD
                 object[] dataOUT;
                 int resultado;
                 resultado = com.EjecutarSQL(dataIN, out dataOUT, out pStError);
-                pDataOUT = (object)dataOUT;
+                pDataOUT = dataOUT;
                 return resultado;
             }
             catch (TimeoutException tEx)
@@ -562,7 +562,7 @@ namespace KNmMahpeBD
                     ((System.ServiceModel.IClientChannel)this.com).Abort();
                     return;
                 }
-                ((System.ServiceModel.ICommunicationObject)(System.ServiceModel.IClientChannel)this.com).Close();
+                ((System.ServiceModel.IClientChannel)this.com).Close();
             }
         }
 
