@@ -284,8 +284,7 @@ namespace KNmMahpeBD
                 // The raw input is kept before the cast so InicializaServer can replay the same
                 // login after a reconnect. It is stored even when the call then fails.
                 this.g_data_in = p_data_in;
-                object[] param;
-                param = (object[])p_data_in;
+                object[] param = (object[])p_data_in;
 
                 object[] result;
                 int resul = com.ProgramLogin(param, out result, out p_txtError);
@@ -448,9 +447,7 @@ namespace KNmMahpeBD
             try
             {
                 object[] dataIN = (object[])pDataIN;
-                int resultado;
-                resultado = com.GenerarRMT(dataIN);
-                return resultado;
+                return com.GenerarRMT(dataIN);
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -502,8 +499,7 @@ namespace KNmMahpeBD
                 object[] dataIN = (object[])pDataIN;
                 object[] dataOUT;
 
-                int resultado;
-                resultado = com.EjecutarSQL(dataIN, out dataOUT, out pStError);
+                int resultado = com.EjecutarSQL(dataIN, out dataOUT, out pStError);
                 pDataOUT = dataOUT;
                 return resultado;
             }
@@ -518,8 +514,7 @@ namespace KNmMahpeBD
                 // in scope inside the catch.
                 object[] dataIN = (object[])pDataIN;
                 object[] dataOUT;
-                int resultado;
-                resultado = com.EjecutarSQL(dataIN, out dataOUT, out pStError);
+                int resultado = com.EjecutarSQL(dataIN, out dataOUT, out pStError);
                 pDataOUT = dataOUT;
                 return resultado;
             }
