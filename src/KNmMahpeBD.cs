@@ -90,7 +90,7 @@ namespace KNmMahpeBD
             object[] arrayParams;
             // Any value that is not already an object array, including a single scalar, is wrapped
             // as the only element of a new array.
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
             {
                 arrayParams = (object[])Params;
             }
